@@ -64,6 +64,17 @@ namespace TheBoysMod.Tests
         }
 
         [Fact]
+        public void BloodControlKillsAVictimThatItsHitLeavesAlive()
+        {
+            Pawn victim = Spawn(map, 12, 12);
+
+            Cast(Give(new CompProperties_AbilityBloodControl { damageAmount = 1 }), victim);
+
+            Assert.Equal(99, victim.HitPoints);
+            Assert.True(victim.Dead);
+        }
+
+        [Fact]
         public void HeatVisionDrawsTheBeamAndBlowsUpTheCell()
         {
             Pawn victim = Spawn(map, 15, 10);
