@@ -121,7 +121,7 @@ namespace TheBoysMod
             // Progress runs from 0 at age 0 to 1 at age equal to the duration. Example with the
             // defaults (55 degrees, 75 ticks): age 30 gives progress 0.4 and an angle of -27.5 +
             // 0.4 × 55 = -5.5 degrees.
-            float progress = sweepDurationTicks <= 1 ? 1f : (float)ageTicks / (float)sweepDurationTicks;
+            float progress = sweepDurationTicks <= 1 ? 1f : (float)ageTicks / sweepDurationTicks;
             float angle = Mathf.Lerp(-sweepAngle * 0.5f, sweepAngle * 0.5f, progress);
             // Rotates the forward direction about the vertical axis to aim this beam within the
             // arc.
